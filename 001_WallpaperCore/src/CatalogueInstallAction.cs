@@ -1,0 +1,8 @@
+namespace Wallpaper.Core;
+
+public enum CatalogueInstallAction
+{
+    Download,
+    Update,
+    InLibrary
+}

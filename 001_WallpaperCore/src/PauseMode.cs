@@ -1,0 +1,16 @@
+namespace Wallpaper.Core;
+
+public enum PauseMode
+{
+    /// <summary>
+    /// StopToStillAsync uses Freeze when it falls back to keeping the renderer.
+    /// </summary>
+    Freeze,
+    Suspend
+}
+
+public enum PauseScope
+{
+    AllScreens,
+    CoveredScreen
+}

@@ -1,0 +1,9 @@
+namespace Wallpaper.Core;
+
+public enum SpanProblem
+{
+    None,
+    SingleScreen,
+    NotRectangular,
+    NoVersion
+}

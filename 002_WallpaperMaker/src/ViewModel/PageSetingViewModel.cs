@@ -1,0 +1,21 @@
+using DMSkin.Core.MVVM;
+using System.Windows.Input;
+using Wallpaper.Maker.Commom;
+
+namespace Wallpaper.Maker.ViewModel
+{
+    public class PageSetingViewModel : ViewModelBase
+    {
+        public ICommand LanguageCommand
+        {
+            get => new DelegateCommand((obj) =>
+            {
+                // A non-string argument saves null. The new language applies only after a restart.
+                string dmLan = obj as string;
+                SaveAPI.Save(SaveType.Language, dmLan);
+                System.Windows.Forms.MessageBox.Show("重启软件生效");
+
+            });
+        }
+    }
+}
