@@ -300,3 +300,9 @@ public static class CataloguePackage
             ?? throw new ArgumentException("Zip path has no directory.", nameof(zipPath));
     }
 }
+
+/// <summary>A package that can't be unpacked safely.</summary>
+public sealed class CataloguePackageException : Exception
+{
+    public CataloguePackageException(string message) : base(message) { }
+}

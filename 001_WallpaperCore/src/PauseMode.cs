@@ -11,6 +11,6 @@ public enum PauseMode
 
 public enum PauseScope
 {
-    AllScreens,
+    All,
     CoveredScreen
 }

@@ -88,13 +88,13 @@ public static class WallpaperPlacement
         if (!plan.IsEmpty)
             return plan;
 
-        var otherwise = preferred == DisplayMode.Span ? DisplayMode.PerScreen : DisplayMode.Span;
+        var otherwise = preferred == DisplayMode.Span ? DisplayMode.Same : DisplayMode.Span;
         var other = Plan(wallpaper, layout, otherwise, ratioOverride);
         // Both empty returns the preferred mode's plan, keeping its span problem.
         if (other.IsEmpty)
             return plan;
 
-        // When PerScreen was preferred and Span is returned, the flag stays false; it only reports
+        // When Same was preferred and Span is returned, the flag stays false; it only reports
         // falling back from Span.
         fellBackFromSpan = preferred == DisplayMode.Span;
         return other;

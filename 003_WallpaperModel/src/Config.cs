@@ -1,5 +1,3 @@
-using Wallpaper.Server;
-
 namespace Wallpaper.Model
 {
     /// <summary>

@@ -1,0 +1,27 @@
+// Stand-in for the Windows-only library Microsoft.WindowsAPICodePack.Shell:
+// reads the properties from the video file itself instead of asking the Windows shell.
+using System.IO;
+
+namespace Microsoft.WindowsAPICodePack.Shell
+{
+    /// <summary>A file, with the shell properties read from it.</summary>
+    public class ShellObject
+    {
+        private ShellObject(ShellProperties properties)
+        {
+            Properties = properties;
+        }
+
+        /// <summary>The file's properties, such as "System.Video.FrameRate".</summary>
+        public ShellProperties Properties { get; }
+
+        /// <summary>Opens the file at <paramref name="parsingName"/> and reads its video properties.</summary>
+        /// <exception cref="FileNotFoundException">No file is there.</exception>
+        public static ShellObject FromParsingName(string parsingName)
+        {
+            if (!File.Exists(parsingName))
+                throw new FileNotFoundException("File not found.", parsingName);
+            return new ShellObject(new ShellProperties(VideoFileReader.Read(parsingName)));
+        }
+    }
+}
