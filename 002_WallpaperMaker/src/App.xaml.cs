@@ -7,10 +7,8 @@ using System.Reflection;
 using Wallpaper.Maker.Commom;
 using Wallpaper.Maker.Config;
 using Wallpaper.Maker.Helper;
-using Wallpaper.Maker.Helper.Shell;
 using WinForms = System.Windows.Forms;
 using Wallpaper.Model;
-using Shortcut = Wallpaper.Maker.Helper.Shell.Shortcut;
 using DMSkin.Core.Helper;
 
 namespace Wallpaper.Maker

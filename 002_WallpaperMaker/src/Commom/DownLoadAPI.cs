@@ -63,7 +63,10 @@ namespace Wallpaper.Maker.Commom
             string fullPath = Path.GetFullPath(Path.Combine(PathAPI.DownDirectory, fileName));
             return fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
         }
-        internal static void Start(Wallpapers wallpaper)
+        /// <summary>
+        /// <paramref name="done"/>, when given, runs once the file is in the download folder.
+        /// </summary>
+        internal static void Start(Wallpapers wallpaper, Action done = null)
         {
             // A name that resolves outside the download folder stops here silently. Blank names
             // skip this check.
@@ -115,6 +118,7 @@ namespace Wallpaper.Maker.Commom
                         client.DownloadFileAsyncPreserveServerFileName(down.ID, new Uri(url), PathAPI.DownDirectory);
                         client.DownloadProgressChanged += DownloadProgressChanged;
                         client.DownloadFileCompleted += DownloadFileCompleted;
+                        client.DownloadFileCompleted += (sender, e) => { if (e.State == CompletedState.OK) done?.Invoke(); };
                     });
                 }
             }

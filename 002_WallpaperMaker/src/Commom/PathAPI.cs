@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.IO;
 using Wallpaper.Model;
+using Wallpaper.Maker.Config;
 
 namespace Wallpaper.Maker.Commom
 {
@@ -11,7 +12,7 @@ namespace Wallpaper.Maker.Commom
         /// These fields are evaluated once at type initialisation. The paths below derive from
         /// AppDirectory's value at that moment.
         /// </summary>
-        public static string AppDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), App.AppName);
+        public static string AppDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), SystemConfig.AppName);
         public static string PlayerEXE = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Wallpaper.Player.exe");
         public static string MakerEXE = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Wallpaper.Maker.exe");
         public static string INI = Path.Combine(AppDirectory, "config.ini");
@@ -22,7 +23,7 @@ namespace Wallpaper.Maker.Commom
         /// This is the default only. Initialize replaces it with the DownPath value from the
         /// WebWallpaper section when that value is non-blank.
         /// </summary>
-        public static string DownDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), App.AppName);
+        public static string DownDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), SystemConfig.AppName);
         public static string ConfigDirectory = Path.Combine(AppDirectory, "Config");
         /// <summary>
         /// Must run before any download or thumbnail call. CreateDirectory also creates missing

@@ -46,7 +46,7 @@ namespace Wallpaper.Maker.Control
             // A blank Url starts no download and keeps the current Image.
             if (asyncImage != null && !string.IsNullOrWhiteSpace(asyncImage.Url))
             {
-                DownHelper.DownImage(asyncImage.Url, (url) => {
+                Commom.DownLoadAPI.DownImage(asyncImage.Url, (url) => {
                     asyncImage.Image = url;
                 });
             }

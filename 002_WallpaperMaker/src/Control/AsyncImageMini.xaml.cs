@@ -47,7 +47,7 @@ namespace Wallpaper.Maker.Control
             {
                 // Image is set to the string DownHelper hands to this callback. The Image element
                 // in the XAML uses that string as its source.
-                DownHelper.DownImage(asyncImage.Url, (url) => {
+                Commom.DownLoadAPI.DownImage(asyncImage.Url, (url) => {
                     asyncImage.Image = url;
                 });
             }

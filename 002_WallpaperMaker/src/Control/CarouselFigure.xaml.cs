@@ -25,11 +25,11 @@ namespace Wallpaper.Maker.Control
             gridList.Add(bd3);
         }
 
-        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(List<Wallpapers>), typeof(CarouselFigure), new PropertyMetadata());
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IList<Wallpapers>), typeof(CarouselFigure), new PropertyMetadata());
 
-        public List<Wallpapers> ItemsSource
+        public IList<Wallpapers> ItemsSource
         {
-            get { return (List<Wallpapers>)this.GetValue(ItemsSourceProperty); }
+            get { return (IList<Wallpapers>)this.GetValue(ItemsSourceProperty); }
             set { SetValue(ItemsSourceProperty, value); }
         }
 

@@ -1,4 +1,4 @@
-using DMSkin.Core.Common;
+using DMSkin.Core;
 using Kyozy.MiniblinkNet;
 using System;
 using System.Linq;

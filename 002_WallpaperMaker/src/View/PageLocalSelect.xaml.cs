@@ -16,5 +16,18 @@ namespace Wallpaper.Maker.View
             // closes.
             this.DataContext = new LocalSelectViewModel(wallpaperGroup); 
         }
+
+        /// <summary>
+        /// Edits the saved wallpaper folders (PageLocalViewModel rescans when they changed).
+        /// </summary>
+        public PageLocalSelect() : this(SaveType.WallpapersDirectory)
+        {
+        }
+
+        protected PageLocalSelect(SaveType saveType)
+        {
+            InitializeComponent();
+            this.DataContext = new LocalSelectViewModel(saveType);
+        }
     }
 }

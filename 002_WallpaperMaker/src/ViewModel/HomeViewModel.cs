@@ -63,10 +63,10 @@ namespace Wallpaper.Maker.ViewModel
                 {
                     var item = obj as Wallpapers;
                     //如果下载链接不为空并且是下载类型
-                    if (item != null && (! string.IsNullOrWhiteSpace(item.DownLoadUrl)) && item.DownLoadType == DownType.Download)
+                    if (item != null && (! string.IsNullOrWhiteSpace(item.DownLoadUrl)) && item.DownLoadType == DownLoadType.LanZouCloud)
                     {
                         App.NotifyIcon.ShowBalloonTip(1000, "开始下载" + item.Name, "提示", ToolTipIcon.Info);
-                        DownHelper.Start(item, () => 
+                        DownLoadAPI.Start(item, () => 
                         {
                             App.NotifyIcon.ShowBalloonTip(1000, "下载完成" + item.Name, "提示", ToolTipIcon.Info);
                         });
@@ -75,6 +75,28 @@ namespace Wallpaper.Maker.ViewModel
             }
         }
 
+
+        private bool isLoad;
+
+        /// <summary>
+        /// True while a request is out.
+        /// </summary>
+        public bool IsLoad
+        {
+            get { return isLoad; }
+            set { isLoad = value; OnPropertyChanged("IsLoad"); }
+        }
+
+        private int pageCount = 1;
+
+        /// <summary>
+        /// The last page known: the next one while the current page came back full.
+        /// </summary>
+        public int PageCount
+        {
+            get { return pageCount; }
+            set { pageCount = value; OnPropertyChanged("PageCount"); }
+        }
 
         private Classify classify;
 
@@ -130,11 +152,12 @@ namespace Wallpaper.Maker.ViewModel
                 // Results for a category that is no longer selected are dropped, leaving IsLoad to
                 // the current request.
                 if (Classify != type) { return; };
+                PageCount = list.Count < 8 ? PageIndex : PageIndex + 1;
                 // Cleared again because the list may have changed since the request was sent.
-                UIExecute.Run(() => { DataList.Clear(); });
+                Execute.OnUIThread(() => { DataList.Clear(); });
                 foreach (var data in list)
                 {
-                    UIExecute.Run(() => 
+                    Execute.OnUIThread(() => 
                     {
                         DataList.Add(data);
                     });
@@ -184,7 +207,7 @@ namespace Wallpaper.Maker.ViewModel
                     //添加流行壁纸
                     foreach (var item in callback.Data)
                     {
-                        UIExecute.Run(() => 
+                        Execute.OnUIThread(() => 
                         {
                             PopularList.Add(item);
                         });

@@ -43,7 +43,7 @@ namespace Wallpaper.Maker.ViewModel
             // one UI dispatch.
             if (list != null)
             {
-                UIExecute.Run(() => 
+                Execute.OnUIThread(() => 
                 {
                     DataList.Clear();
                     foreach (var item in list)
@@ -74,17 +74,17 @@ namespace Wallpaper.Maker.ViewModel
 
         private void UpdateFiles(bool load = false)
         {
-            UIExecute.Run(() => { DataList.Clear(); });
+            Execute.OnUIThread(() => { DataList.Clear(); });
             // Entries whose file MediaHelper cannot turn into a wallpaper are left out of the
             // view.
             DBHelper.LoadWallpaperList(wallpaperGroup).ContinueWith((task) => 
             {
                 task.Result.ForEach(p => 
                 {
-                    var wp = MediaHelper.GetWallpaper(p.Url);
+                    var wp = WallpaperAPI.GetWallpaper(p.Url);
                     if (wp != null)
                     {
-                        UIExecute.Run(() => { DataList.Add(wp); });
+                        Execute.OnUIThread(() => { DataList.Add(wp); });
                     }
                 });
             });
@@ -205,7 +205,7 @@ namespace Wallpaper.Maker.ViewModel
                 var files = Directory.GetFiles(path);
                 foreach (var item in files)
                 {
-                    var p = MediaHelper.GetWallpaper(item);
+                    var p = WallpaperAPI.GetWallpaper(item);
                     if (p != null)
                     {
                         arr.Add(p);

@@ -9,7 +9,7 @@ using Wallpaper.Maker.Commom;
 using Wallpaper.Maker.View;
 using Wallpaper.Model;
 using Wallpaper.Server;
-using DMSkin.Core.MVVM;
+using DMSkin.Core;
 using System.IO;
 using System.Diagnostics;
 
@@ -41,7 +41,7 @@ namespace Wallpaper.Maker.ViewModel
             {
                 // Load is called from the scan's worker thread, and a bound ObservableCollection
                 // must be changed on the UI thread. A null list leaves the current items in place.
-                DMSkin.Core.Common.Execute.OnUIThread(() =>
+                DMSkin.Core.Execute.OnUIThread(() =>
                 {
                     DataList.Clear();
                     foreach (var item in list)
@@ -272,7 +272,7 @@ namespace Wallpaper.Maker.ViewModel
                             FileName = file.Name,
                             Size = file.Length,
                             Url = file.FullName,
-                            FrameRate = $"{FrameRate.Value / 1000.0:N2}",
+                            FrameRate = Convert.ToDouble(FrameRate.Value / 1000.0),
                             FrameHeight = FrameHeight,
                             FrameWidth = FrameWidth,
                             Duration = Convert.ToInt32(Duration),

@@ -36,7 +36,7 @@ namespace Wallpaper.Maker.ViewModel
                         DBHelper.UpdateWallpaperGroup(Group).ContinueWith((task => 
                         {
                             // The continuation may run off the UI thread, so Close is dispatched.
-                            UIExecute.Run(() => 
+                            Execute.OnUIThread(() => 
                             {
                                 //关闭窗口
                                 window.Close();

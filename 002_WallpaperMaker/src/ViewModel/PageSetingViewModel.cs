@@ -1,6 +1,7 @@
-using DMSkin.Core.MVVM;
+using DMSkin.Core;
 using System.Windows.Input;
 using Wallpaper.Maker.Commom;
+using Wallpaper.Model;
 
 namespace Wallpaper.Maker.ViewModel
 {

@@ -1,4 +1,4 @@
-using DMSkin.Core.MVVM;
+using DMSkin.Core;
 using System.Windows.Input;
 using Wallpaper.Maker.Commom;
 using Wallpaper.Server;

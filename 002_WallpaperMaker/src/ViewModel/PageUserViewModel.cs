@@ -1,6 +1,6 @@
 using Wallpaper.Maker.Commom;
 using Wallpaper.Model;
-using DMSkin.Core.MVVM;
+using DMSkin.Core;
 
 namespace Wallpaper.Maker.ViewModel
 {
