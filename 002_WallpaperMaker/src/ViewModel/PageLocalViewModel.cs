@@ -254,8 +254,7 @@ namespace Wallpaper.Maker.ViewModel
                     {
                         var shellfile = ShellObject.FromParsingName(filepath);
 
-                        // FrameRate is divided by 1000 and shown with two decimals, for example
-                        // 29970 -> "29.97".
+                        // FrameRate is divided by 1000, for example 29970 -> 29.97.
                         var FrameRate = shellfile.Properties.GetProperty<uint?>("System.Video.FrameRate");//帧率
                         // Reading .Value on a missing frame size, rate or bitrate throws. The
                         // catch then returns null, so such files are left out.
