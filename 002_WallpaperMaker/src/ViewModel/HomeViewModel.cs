@@ -35,6 +35,11 @@ namespace Wallpaper.Maker.ViewModel
             set { popularList = value; OnPropertyChanged("PopularList"); }
         }
 
+        /// <summary>
+        /// Wallpapers asked for per page; a page that comes back shorter is the last.
+        /// </summary>
+        private const int PageSize = 8;
+
         private int pageIndex = 1;
         /// <summary>
         /// 当前的页面ID
@@ -152,7 +157,7 @@ namespace Wallpaper.Maker.ViewModel
                 // Results for a category that is no longer selected are dropped, leaving IsLoad to
                 // the current request.
                 if (Classify != type) { return; };
-                PageCount = list.Count < 8 ? PageIndex : PageIndex + 1;
+                PageCount = list.Count < PageSize ? PageIndex : PageIndex + 1;
                 // Cleared again because the list may have changed since the request was sent.
                 Execute.OnUIThread(() => { DataList.Clear(); });
                 foreach (var data in list)
@@ -163,7 +168,7 @@ namespace Wallpaper.Maker.ViewModel
                     });
                 }
                 IsLoad = false;
-            }, Classify, PageIndex, 8);
+            }, Classify, PageIndex, PageSize);
         }
 
         public HomeViewModel()
