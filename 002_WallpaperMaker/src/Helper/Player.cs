@@ -49,6 +49,8 @@ namespace Wallpaper.Maker.Helper
         /// <summary>Starts <paramref name="wallpapers"/>'s video from the beginning.</summary>
         public void Play(Wallpapers wallpapers)
         {
+            // A path relative to the working folder is made whole, for the player and the preview.
+            wallpapers.Url = Path.GetFullPath(wallpapers.Url);
             wallpaper = wallpapers;
             media.Source = new Uri(wallpapers.Url);
             media.Play();

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using Wallpaper.Maker.Commom;
 
 namespace Wallpaper.Maker.View
 {
@@ -8,11 +9,12 @@ namespace Wallpaper.Maker.View
     public partial class PageDownLoad : Page
     {
         /// <summary>
-        /// This page has no content of its own; the constructor only loads its XAML.
+        /// Lists this session's downloads as they stand when the page is opened.
         /// </summary>
         public PageDownLoad()
         {
             InitializeComponent();
+            DataContext = DownLoadAPI.Downlist;
         }
     }
 }

@@ -46,6 +46,12 @@ namespace Wallpaper.Maker.ViewModel
             }
         }
 
+        public PageOnlineViewModel()
+        {
+            // The setter fetches only on a change, so the first category is asked for here.
+            WebAPI.GetWallpaper(CallBack, Classify, 1, 1000);
+        }
+
         public ObservableCollection<Wallpapers> DataList
         {
             get
