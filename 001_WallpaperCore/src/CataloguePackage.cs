@@ -162,11 +162,10 @@ public static class CataloguePackage
             return false;
         }
 
-        // The scan covers the whole "unpacked" folder, not just extractTo, so other leftovers
-        // there also count against the single-match rule.
-        IReadOnlyList<LibraryWallpaper> found = WallpaperLibrary.Scan(staging, null);
-        // Exactly one wallpaper is allowed, and its Id must equal wallpaperId; anything else, or
-        // nothing, is rejected.
+        // The scan covers the whole "unpacked" folder; only this extraction is kept, so another
+        // package staged there does not count against it.
+        IReadOnlyList<LibraryWallpaper> found = WallpaperLibrary.Scan(staging, null).Where(w => w.Id == wallpaperId).ToList();
+        // The extraction must have made exactly that one wallpaper; finding none is rejected.
         if (found.Count != 1 || !string.Equals(found[0].Id, wallpaperId, StringComparison.Ordinal))
         {
             if (Directory.Exists(extractTo))

@@ -38,8 +38,8 @@ public sealed class FullscreenPauseCoordinator : IDisposable
     }
 
     /// <summary>
-    /// Whether this coordinator reacts at all; on by default. When it is off, fullscreen
-    /// changes are ignored.
+    /// Whether this coordinator reacts at all; on by default. When it is off, it makes no new
+    /// pauses, but still resumes its own pauses once the fullscreen application is gone.
     /// </summary>
     public bool Enabled { get; set; } = true;
 
@@ -119,7 +119,7 @@ public sealed class FullscreenPauseCoordinator : IDisposable
     private async void OnFullscreenAppChanged(object? sender, EventArgs e)
     {
         // Nothing awaits this handler, so failures are logged here.
-        if (!Enabled)
+        if (!Enabled && _monitor.IsFullscreenAppActive)
         {
             return;
         }

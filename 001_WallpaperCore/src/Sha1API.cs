@@ -19,7 +19,9 @@ namespace Wallpaper.Core
 
             var builder = new StringBuilder();
 
-            foreach (var b in SHA1.Create().ComputeHash(bytes))
+            using var sha1 = SHA1.Create();
+
+            foreach (var b in sha1.ComputeHash(bytes))
             {
                 builder.Append(b.ToString("X2"));
             }

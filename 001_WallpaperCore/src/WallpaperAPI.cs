@@ -36,7 +36,7 @@ namespace Wallpaper.Core
                     try
                     {
                         //设置视频参数
-                        ShellObject shell = ShellObject.FromParsingName(filepath);
+                        using ShellObject shell = ShellObject.FromParsingName(filepath);
 
                         ShellProperty<uint?> FrameRate = shell.Properties.GetProperty<uint?>("System.Video.FrameRate");   //帧速率
                         int FrameHeight = Convert.ToInt32(shell.Properties.GetProperty<uint?>("System.Video.FrameHeight").Value);  //视频高度

@@ -20,8 +20,8 @@ public sealed class WallpaperSession : ISessionGroup, IAsyncDisposable
     private IWallpaperRenderer? _renderer;
     private PixelRect? _content;
     /// <summary>
-    /// True only when the session was applied without a target; only then does a display change
-    /// move it onto the new primary display.
+    /// True only when the session was applied without a target and not moved by Relayout since;
+    /// only then does a display change move it onto the new primary display.
     /// </summary>
     private bool _followsPrimary;
     private bool _disposed;
@@ -187,6 +187,8 @@ public sealed class WallpaperSession : ISessionGroup, IAsyncDisposable
         // lays out for a size the window does not yet have.
         surface.MoveTo(placement.Target);
         _content = placement.Content;
+        // Now placed on an explicit display, it no longer follows the primary one.
+        _followsPrimary = false;
 
         // A session stopped to a still has no renderer to relayout.
         _renderer?.SetLayout(placement.Target.Bounds.Size, placement.Content);

@@ -101,10 +101,11 @@ public sealed class WallpaperStage : ISessionGroup, IAsyncDisposable
         }
 
         // The check is on the combined state, so one session still starting blocks the whole
-        // apply.
-        if (State is SessionState.Starting or SessionState.Stopping)
+        // apply; so does a change still under way, even while it stops the old sessions and the
+        // list is empty.
+        if (_changing > 0 || State is SessionState.Starting or SessionState.Stopping)
         {
-            throw new InvalidOperationException($"Cannot apply a wallpaper while the stage is {State}.");
+            throw new InvalidOperationException($"Cannot apply a wallpaper while the stage is {(_changing > 0 ? "changing" : State)}.");
         }
 
         await ChangeAsync(async () =>

@@ -1,11 +1,12 @@
 // Stand-in for the Windows-only library Microsoft.WindowsAPICodePack.Shell:
 // reads the properties from the video file itself instead of asking the Windows shell.
+using System;
 using System.IO;
 
 namespace Microsoft.WindowsAPICodePack.Shell
 {
     /// <summary>A file, with the shell properties read from it.</summary>
-    public class ShellObject
+    public class ShellObject : IDisposable
     {
         private ShellObject(ShellProperties properties)
         {
@@ -22,6 +23,11 @@ namespace Microsoft.WindowsAPICodePack.Shell
             if (!File.Exists(parsingName))
                 throw new FileNotFoundException("File not found.", parsingName);
             return new ShellObject(new ShellProperties(VideoFileReader.Read(parsingName)));
+        }
+
+        /// <summary>Nothing to release: the properties were read when the file was opened.</summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -116,7 +116,6 @@ public class CatalogueTests
     [InlineData("digest", "The download did not match the catalogue.")]
     [InlineData("escape", Invalid)]
     [InlineData("no-index", Invalid)]
-    [InlineData("leftover", Invalid)]
     public void TryStage_RejectsAndCleansUp(string problem, string expected)
     {
         using var dir = new TempDir();
@@ -126,11 +125,6 @@ public class CatalogueTests
             "no-index" => Zip(dir.Root, "readme.txt"),
             _ => Zip(dir.Root, "index.html"),
         };
-        if (problem == "leftover")
-        {
-            dir.Write("unpacked/zz-older/index.html");
-        }
-
         long size = new FileInfo(zip).Length;
         bool ok = CataloguePackage.TryStage(zip, problem == "digest" ? new string('0', 64) : Sha(zip), size,
             100, problem == "room" ? size + 99 : 1 << 20, "vortex", out string? error);

@@ -122,6 +122,9 @@ internal sealed class FakeRenderer : IWallpaperRenderer
 
     public bool FailCapture { get; set; }
 
+    /// <summary>What StopAsync returns; a pending task holds the stop.</summary>
+    public Task Stopping { get; set; } = Task.CompletedTask;
+
     public string Log => string.Join(' ', Calls);
 
     public Task StartAsync(IRenderSurface surface, WallpaperSource source, PlaybackOptions options,
@@ -172,7 +175,7 @@ internal sealed class FakeRenderer : IWallpaperRenderer
     {
         Calls.Add("stop");
         State = RendererState.Stopped;
-        return Task.CompletedTask;
+        return Stopping;
     }
 
     public void RaiseFaulted() => Faulted?.Invoke(this, new RendererFaultedEventArgs("gpu lost"));

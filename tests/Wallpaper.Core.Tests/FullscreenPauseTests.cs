@@ -37,13 +37,16 @@ public sealed class FullscreenPauseTests : IAsyncLifetime
         return Task.CompletedTask;
     }
 
-    [Fact]
-    public void PausesTheCoveredDisplayWhileAnAppIsFullscreen()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PausesTheCoveredDisplayWhileAnAppIsFullscreen(bool disabledWhilePaused)
     {
         _coordinator.Scope = PauseScope.CoveredScreen;
 
         _monitor.Set(true, Right.Bounds);
         Assert.Equal(("Running Paused", true), (States, _coordinator.IsPausedByPolicy));
+        _coordinator.Enabled = !disabledWhilePaused;
         _monitor.Set(false);
 
         Assert.Equal(("Running Running", false), (States, _coordinator.IsPausedByPolicy));

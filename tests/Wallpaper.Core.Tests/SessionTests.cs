@@ -59,14 +59,15 @@ public sealed class SessionTests : IDisposable
     }
 
     [Theory]
-    [InlineData(false, true, "D1", "start layout:1920x1080")]
-    [InlineData(false, false, "D2", "start")]
-    [InlineData(true, true, "D2", "start")]
+    [InlineData("primary", true, "D1", "start layout:1920x1080")]
+    [InlineData("primary", false, "D2", "start")]
+    [InlineData("placed", true, "D2", "start")]
+    [InlineData("relaid", false, "D1", "start layout:1920x1080")]
     public async Task FollowsThePrimaryDisplayOnlyWhenAppliedWithoutATarget(
-        bool placed, bool primaryMoves, string device, string calls)
+        string apply, bool primaryMoves, string device, string calls)
     {
         var source = _dir.Wallpaper("w");
-        if (placed)
+        if (apply == "placed")
         {
             await _session.ApplyAsync(new Placement(Right, new WallpaperVariant(AspectRatio.Any, source, ""), null),
                 new PlaybackOptions());
@@ -74,6 +75,11 @@ public sealed class SessionTests : IDisposable
         else
         {
             await _session.ApplyAsync(source, new PlaybackOptions());
+        }
+
+        if (apply == "relaid")
+        {
+            _session.Relayout(new Placement(Left, new WallpaperVariant(AspectRatio.Any, source, ""), null));
         }
 
         _host.ChangeDisplays(Left with { IsPrimary = primaryMoves }, Right with { IsPrimary = !primaryMoves });

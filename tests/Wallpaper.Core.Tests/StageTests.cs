@@ -72,6 +72,22 @@ public sealed class StageTests : IDisposable
         Assert.True(changes >= 2);
     }
 
+    [Fact]
+    public async Task AnApplyWhileAnotherStopsTheOldSessionsIsRefused()
+    {
+        await _stage.ApplyAsync(Plan(DisplayMode.Same, _source, Left, Right), new PlaybackOptions());
+        var stopping = new TaskCompletionSource();
+        _renderers.Created[0].Stopping = stopping.Task;
+
+        Task first = _stage.ApplyAsync(Plan(DisplayMode.Same, _source, Left, Right), new PlaybackOptions());
+        var second = await Record.ExceptionAsync(() => _stage.ApplyAsync(Plan(DisplayMode.Same, _source, Left), new PlaybackOptions()));
+        stopping.SetResult();
+        await first;
+
+        Assert.IsType<InvalidOperationException>(second);
+        Assert.Equal((SessionState.Running, 2, 4), (_stage.State, _stage.Sessions.Count, _renderers.Created.Count));
+    }
+
     [Theory]
     [InlineData("wider", false, true)]
     [InlineData("wider", true, false)]
