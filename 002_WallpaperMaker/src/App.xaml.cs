@@ -154,7 +154,9 @@ namespace Wallpaper.Maker
         {
             try
             {
-                // Marking the exception handled stops the dispatcher from ending the app.
+                // Marking the exception handled stops the dispatcher from ending the app; the cause
+                // is traced first.
+                Trace.TraceError(e.Exception.ToString());
                 e.Handled = true;
             }
             catch (Exception)
@@ -172,6 +174,7 @@ namespace Wallpaper.Maker
             try
             {
                 var exception = e.ExceptionObject as Exception;
+                Trace.TraceError(exception?.ToString());
             }
             catch (Exception)
             {

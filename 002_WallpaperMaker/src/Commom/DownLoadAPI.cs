@@ -74,7 +74,7 @@ namespace Wallpaper.Maker.Commom
             {
                 return;
             }
-            if (File.Exists(Path.Combine(PathAPI.DownDirectory, wallpaper.FileName)))
+            if (!string.IsNullOrWhiteSpace(wallpaper.FileName) && File.Exists(Path.Combine(PathAPI.DownDirectory, wallpaper.FileName)))
             {
                 MessageBox.Show("已经下载过此壁纸!");
                 return;

@@ -65,11 +65,6 @@ namespace Wallpaper.Maker.Commom
             });
         }
 
-        public static void GetWallpaper(Action<List<Wallpapers>> callBack, Classify classify, int page, int size)
-        {
-            GetWallpaper((list, type) => callBack(list), classify, page, size);
-        }
-
         /// <summary>The file address behind a share link, or null when it can't be resolved.</summary>
         public static void GetLanzous(string url, Action<string> callBack)
         {

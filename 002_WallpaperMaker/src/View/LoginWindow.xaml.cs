@@ -39,6 +39,7 @@ namespace Wallpaper.Maker.View
 
             // Navigation is watched so the window can close itself once login redirects back.
             m_wke.OnNavigate += OnNavigate;            
+            Closed += (sender, e) => m_wke.Dispose();
         }
 
         private void OnNavigate(object sender, NavigateEventArgs e)

@@ -152,11 +152,12 @@ namespace Wallpaper.Maker.ViewModel
         {
             IsLoad = true;
             DataList.Clear();
+            int page = PageIndex;
             WebAPI.GetWallpaper((list,type) => 
             {
-                // Results for a category that is no longer selected are dropped, leaving IsLoad to
-                // the current request.
-                if (Classify != type) { return; };
+                // Results for a category or page that is no longer selected are dropped, leaving
+                // IsLoad to the current request.
+                if (Classify != type || PageIndex != page) { return; };
                 PageCount = list.Count < PageSize ? PageIndex : PageIndex + 1;
                 // Cleared again because the list may have changed since the request was sent.
                 Execute.OnUIThread(() => { DataList.Clear(); });
@@ -201,11 +202,12 @@ namespace Wallpaper.Maker.ViewModel
                     if (callback.Data.Count >= 3)
                     {
                         //添加焦点壁纸
-                        HotList.Add(callback.Data[1]);
+                        // Added on the UI thread, which runs each Add before the Remove after it.
+                        Execute.OnUIThread(() => HotList.Add(callback.Data[1]));
                         callback.Data.Remove(callback.Data[1]);
-                        HotList.Add(callback.Data[0]);
+                        Execute.OnUIThread(() => HotList.Add(callback.Data[0]));
                         callback.Data.Remove(callback.Data[0]);
-                        HotList.Add(callback.Data[0]);
+                        Execute.OnUIThread(() => HotList.Add(callback.Data[0]));
                         callback.Data.Remove(callback.Data[0]);
                     }
        

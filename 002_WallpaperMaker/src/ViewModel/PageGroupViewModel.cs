@@ -76,17 +76,19 @@ namespace Wallpaper.Maker.ViewModel
         {
             Execute.OnUIThread(() => { DataList.Clear(); });
             // Entries whose file MediaHelper cannot turn into a wallpaper are left out of the
-            // view.
+            // view. Each load replaces the list in one go, so two loads at once leave no duplicates.
             DBHelper.LoadWallpaperList(wallpaperGroup).ContinueWith((task) => 
             {
+                var list = new List<Wallpapers>();
                 task.Result.ForEach(p => 
                 {
                     var wp = WallpaperAPI.GetWallpaper(p.Url);
                     if (wp != null)
                     {
-                        Execute.OnUIThread(() => { DataList.Add(wp); });
+                        list.Add(wp);
                     }
                 });
+                Load(list);
             });
         }
 

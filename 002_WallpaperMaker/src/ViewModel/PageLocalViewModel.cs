@@ -100,13 +100,13 @@ namespace Wallpaper.Maker.ViewModel
                         }
                     }
                 }
-                if (Directory.Exists("Video"))
+                // The Video folder beside the executable, whatever the working folder is.
+                string video = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Video");
+                if (Directory.Exists(video))
                 {
-                    foreach (var item in Directory.GetFiles("Video"))
+                    foreach (var item in Directory.GetFiles(video))
                     {
-                        // Directory.GetFiles("Video") returns relative entries such as
-                        // "Video\a.mp4". These are joined to the executable's folder.
-                        var file = GetFile(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), item));
+                        var file = GetFile(item);
                         if (file != null) filelist.Add(file);
                     }
                 }
@@ -252,7 +252,7 @@ namespace Wallpaper.Maker.ViewModel
                     FileInfo file = new FileInfo(filepath);
                     if (WallpaperType.Contains(file.Extension))
                     {
-                        var shellfile = ShellObject.FromParsingName(filepath);
+                        using var shellfile = ShellObject.FromParsingName(filepath);
 
                         // FrameRate is divided by 1000, for example 29970 -> 29.97.
                         var FrameRate = shellfile.Properties.GetProperty<uint?>("System.Video.FrameRate");//帧率

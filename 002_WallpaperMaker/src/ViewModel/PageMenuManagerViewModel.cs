@@ -35,9 +35,11 @@ namespace Wallpaper.Maker.ViewModel
                         //保存数据到磁盘中，然后关闭窗口
                         DBHelper.UpdateWallpaperGroup(Group).ContinueWith((task => 
                         {
-                            // The continuation may run off the UI thread, so Close is dispatched.
+                            // The continuation may run off the UI thread, so Close is dispatched. A
+                            // failed save says so and keeps the window, with the edit, open.
                             Execute.OnUIThread(() => 
                             {
+                                if (task.IsFaulted) { MessageBox.Show("保存失败!"); return; }
                                 //关闭窗口
                                 window.Close();
                             });

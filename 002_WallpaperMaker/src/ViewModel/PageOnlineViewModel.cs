@@ -19,7 +19,8 @@ namespace Wallpaper.Maker.ViewModel
                 if (classify == value)
                     return;
                 // The fetch starts before the field changes, asking for page 1 with up to 1000
-                // items. Its callback replaces the whole contents of DataList.
+                // items. Its callback replaces the whole contents of DataList while this category
+                // stays selected.
                 WebAPI.GetWallpaper(CallBack, value, 1, 1000);
                 classify = value;
                 OnPropertyChanged("Classify");
@@ -28,19 +29,20 @@ namespace Wallpaper.Maker.ViewModel
 
         /// <summary>
         /// Clears once, then adds one item per UI dispatch with a 10 ms pause, so the list fills
-        /// gradually. The sleep blocks the calling thread: 200 items take about 2 s.
+        /// gradually. The sleep blocks the calling thread: 200 items take about 2 s. Once another
+        /// category is selected, this list no longer touches DataList.
         /// </summary>
-        private void CallBack(List<Wallpapers> list)
+        private void CallBack(List<Wallpapers> list, Classify type)
         {
             DMSkin.Core.Execute.OnUIThread(() =>
             {
-                DataList.Clear();
+                if (type == classify) DataList.Clear();
             });
             foreach (var item in list)
             {
                 DMSkin.Core.Execute.OnUIThread(() =>
                 {
-                    DataList.Add(item);
+                    if (type == classify) DataList.Add(item);
                 });
                 System.Threading.Thread.Sleep(10);
             }
