@@ -162,11 +162,11 @@ public static class CataloguePackage
             return false;
         }
 
-        // The scan covers the whole "unpacked" folder; only this extraction is kept, so another
-        // package staged there does not count against it.
-        IReadOnlyList<LibraryWallpaper> found = WallpaperLibrary.Scan(staging, null).Where(w => w.Id == wallpaperId).ToList();
-        // The extraction must have made exactly that one wallpaper; finding none is rejected.
-        if (found.Count != 1 || !string.Equals(found[0].Id, wallpaperId, StringComparison.Ordinal))
+        // The scan covers the whole "unpacked" folder; another package staged there does not
+        // count against this one.
+        IReadOnlyList<LibraryWallpaper> found = WallpaperLibrary.Scan(staging, null);
+        // The extraction must have made the wallpaper wallpaperId; finding none is rejected.
+        if (!found.Any(w => string.Equals(w.Id, wallpaperId, StringComparison.Ordinal)))
         {
             if (Directory.Exists(extractTo))
             {
