@@ -113,7 +113,7 @@ public static class CataloguePackage
 
     /// <summary>
     /// Verify and prepare a zip without making it active. Nothing here touches the
-    /// the active library; failure before commit leaves the data folder unchanged.
+    /// active library; failure before commit leaves the data folder unchanged.
     /// </summary>
     public static bool TryStage(
         string zipPath,

@@ -173,9 +173,7 @@ public sealed class DisplayLayout
         {
             for (int j = i + 1; j < Screens.Count; j++)
             {
-                bool overlapOrTouchRaw = Screens[i].Bounds.IntersectsWith(Screens[j].Bounds);
-                bool overlapOrTouch = overlapOrTouchRaw || snapped[i].IntersectsWith(snapped[j]);
-                if (overlapOrTouch)
+                if (Screens[i].Bounds.IntersectsWith(Screens[j].Bounds) || snapped[i].IntersectsWith(snapped[j]))
                 {
                     // IntersectsWith is strict, so screens that only share an edge do not count as
                     // overlapping. Only real overlap ends up here.

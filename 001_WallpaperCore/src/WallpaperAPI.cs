@@ -38,23 +38,23 @@ namespace Wallpaper.Core
                         //设置视频参数
                         using ShellObject shell = ShellObject.FromParsingName(filepath);
 
-                        ShellProperty<uint?> FrameRate = shell.Properties.GetProperty<uint?>("System.Video.FrameRate");   //帧速率
-                        int FrameHeight = Convert.ToInt32(shell.Properties.GetProperty<uint?>("System.Video.FrameHeight").Value);  //视频高度
-                        int FrameWidth = Convert.ToInt32(shell.Properties.GetProperty<uint?>("System.Video.FrameWidth").Value);    //视频宽度
-                        ShellProperty<uint?> TotalBitrate = shell.Properties.GetProperty<uint?>("System.Video.TotalBitrate"); //总比特率
+                        ShellProperty<uint?> frameRate = shell.Properties.GetProperty<uint?>("System.Video.FrameRate");   //帧速率
+                        int frameHeight = Convert.ToInt32(shell.Properties.GetProperty<uint?>("System.Video.FrameHeight").Value);  //视频高度
+                        int frameWidth = Convert.ToInt32(shell.Properties.GetProperty<uint?>("System.Video.FrameWidth").Value);    //视频宽度
+                        ShellProperty<uint?> totalBitrate = shell.Properties.GetProperty<uint?>("System.Video.TotalBitrate"); //总比特率
 
                         //值转换
-                        long TotalSeconds = Convert.ToInt64(shell.Properties.GetProperty("System.Media.Duration").ValueAsObject) / 10000000;  //总时长
+                        long totalSeconds = Convert.ToInt64(shell.Properties.GetProperty("System.Media.Duration").ValueAsObject) / 10000000;  //总时长
 
                         wallpaper.Size = fileinfo.Length;
                         // Frame rate is stored in thousandths; e.g. 29970 becomes 29.97.
-                        wallpaper.FrameRate = Convert.ToDouble(FrameRate.Value / 1000.0);
-                        wallpaper.FrameHeight = FrameHeight;
-                        wallpaper.FrameWidth = FrameWidth;
-                        wallpaper.Duration = Convert.ToInt32(TotalSeconds);  //秒
+                        wallpaper.FrameRate = Convert.ToDouble(frameRate.Value / 1000.0);
+                        wallpaper.FrameHeight = frameHeight;
+                        wallpaper.FrameWidth = frameWidth;
+                        wallpaper.Duration = Convert.ToInt32(totalSeconds);  //秒
                         // Integer division truncates to kilobits per second; e.g. 1,536,500
                         // becomes "1536".
-                        wallpaper.TotalBitrate = (TotalBitrate.Value / 1000u).ToString();
+                        wallpaper.TotalBitrate = (totalBitrate.Value / 1000u).ToString();
                     }
                     catch (Exception)
                     {
@@ -86,10 +86,10 @@ namespace Wallpaper.Core
 
                     list.AddRange(childDirectories);
 
-                    foreach (var directorie in childDirectories)
+                    foreach (var directory in childDirectories)
                     {
                         // Each folder's direct children are added before their descendants.
-                        list.AddRange(GetDirectorys(directorie));
+                        list.AddRange(GetDirectorys(directory));
                     }
                     return list;
                 }

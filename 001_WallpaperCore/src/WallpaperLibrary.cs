@@ -428,8 +428,8 @@ public static class WallpaperLibrary
 
         // A missing focus defaults to the centre, and only a focus that is present but malformed
         // rejects the whole crop.
-        double focusX = 0.5;
-        double focusY = 0.5;
+        double focusX = CropRule.DefaultFocus;
+        double focusY = CropRule.DefaultFocus;
         if (TryGetProperty(element, "focus", out JsonElement focusElement))
         {
             if (focusElement.ValueKind != JsonValueKind.Array || focusElement.GetArrayLength() != 2
@@ -439,7 +439,7 @@ public static class WallpaperLibrary
             }
         }
 
-        double minVisible = 0.5;
+        double minVisible = CropRule.DefaultMinVisible;
         if (TryGetProperty(element, "minVisible", out JsonElement minVisibleElement))
         {
             // Zero is allowed by the unit-interval check but refused here, because a minimum
