@@ -130,9 +130,7 @@ namespace Wallpaper.Maker
                 Current.Shutdown();
             };
 
-            var chilren = new[] { showMainMenu, closeWallpaperMenu, closeMenu };
-
-            contextMenu.MenuItems.AddRange(chilren);
+            contextMenu.MenuItems.AddRange(new[] { showMainMenu, closeWallpaperMenu, closeMenu });
 
             NotifyIcon = new WinForms.NotifyIcon(new Container())
             {

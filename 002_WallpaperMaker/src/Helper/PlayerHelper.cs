@@ -75,12 +75,12 @@ namespace Wallpaper.Maker.Helper
                 // The spanning size sums the widths and takes the tallest height. For example,
                 // 1920x1080 next to 1280x1024 gives 3200x1080, placed at 0,0.
                 var width = screens.Select(p => p.Bounds.Width).Sum();
-                var heigth = screens.Select(p => p.Bounds.Height).Max();
-                var player = new Player(width, heigth)
+                var height = screens.Select(p => p.Bounds.Height).Max();
+                var player = new Player(width, height)
                 {
                     Location = new System.Drawing.Point(0, 0),
                     Width = width,
-                    Height = heigth
+                    Height = height
                 };
                 Players.Add(player);
                 player.Show();

@@ -175,44 +175,44 @@ namespace Wallpaper.Maker.ViewModel
         public HomeViewModel()
         {
             IsLoad = true;
-            WebAPI.GetHomeWallpaper((callback) => 
+            WebAPI.GetHomeWallpaper((result) => 
             {
                 //如果网络爬取的没有数据，就加载缓存
-                if (!callback.Status)
+                if (!result.Status)
                 {
                     // A failed fetch falls back to the last saved hot list; null or empty data
                     // fills neither list.
-                    callback.Data = SaveAPI.Read<List<Wallpapers>>(SaveType.Hot);
+                    result.Data = SaveAPI.Read<List<Wallpapers>>(SaveType.Hot);
                 }
                 //否则就进行缓存
                 else
                 {
                     // A successful fetch overwrites the cache, so offline use shows the latest
                     // online result.
-                    SaveAPI.Save<List<Wallpapers>>(SaveType.Hot, callback.Data);
+                    SaveAPI.Save<List<Wallpapers>>(SaveType.Hot, result.Data);
                 }
                 //等于则加载
-                if (callback.Data != null && callback.Data.Count > 0)
+                if (result.Data != null && result.Data.Count > 0)
                 {
                     // Sorted by Star, highest first. With stars 9,7,5,4 the hot list becomes 7, 9,
                     // 5, so the top picture sits in the middle; the rest go to PopularList.
-                    callback.Data = callback.Data.OrderByDescending(p=>p.Star).ToList();
+                    result.Data = result.Data.OrderByDescending(p=>p.Star).ToList();
                     // With fewer than three items nothing is featured and everything goes to
                     // PopularList.
-                    if (callback.Data.Count >= 3)
+                    if (result.Data.Count >= 3)
                     {
                         //添加焦点壁纸
                         // Added on the UI thread, which runs each Add before the Remove after it.
-                        Execute.OnUIThread(() => HotList.Add(callback.Data[1]));
-                        callback.Data.Remove(callback.Data[1]);
-                        Execute.OnUIThread(() => HotList.Add(callback.Data[0]));
-                        callback.Data.Remove(callback.Data[0]);
-                        Execute.OnUIThread(() => HotList.Add(callback.Data[0]));
-                        callback.Data.Remove(callback.Data[0]);
+                        Execute.OnUIThread(() => HotList.Add(result.Data[1]));
+                        result.Data.Remove(result.Data[1]);
+                        Execute.OnUIThread(() => HotList.Add(result.Data[0]));
+                        result.Data.Remove(result.Data[0]);
+                        Execute.OnUIThread(() => HotList.Add(result.Data[0]));
+                        result.Data.Remove(result.Data[0]);
                     }
        
                     //添加流行壁纸
-                    foreach (var item in callback.Data)
+                    foreach (var item in result.Data)
                     {
                         Execute.OnUIThread(() => 
                         {

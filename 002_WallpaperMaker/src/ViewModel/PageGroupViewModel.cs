@@ -75,8 +75,8 @@ namespace Wallpaper.Maker.ViewModel
         private void UpdateFiles(bool load = false)
         {
             Execute.OnUIThread(() => { DataList.Clear(); });
-            // Entries whose file MediaHelper cannot turn into a wallpaper are left out of the
-            // view. Each load replaces the list in one go, so two loads at once leave no duplicates.
+            // Entries whose file WallpaperAPI.GetWallpaper cannot turn into a wallpaper are left out
+            // of the view. Each load replaces the list in one go, so two loads at once leave no duplicates.
             DBHelper.LoadWallpaperList(wallpaperGroup).ContinueWith((task) => 
             {
                 var list = new List<Wallpapers>();
@@ -133,29 +133,29 @@ namespace Wallpaper.Maker.ViewModel
             {
                 return new DelegateCommand((obj) => 
                 {
-                    var path = obj as Wallpapers;
-                    if (path != null)
+                    var wallpaper = obj as Wallpapers;
+                    if (wallpaper != null)
                     {
                         // Playback starts first; the preview picture may be generated only
                         // afterwards.
-                        PlayerHelper.Play(path);
+                        PlayerHelper.Play(wallpaper);
                         //如果静态图片不存在，可能图片生成失败
-                        if (string.IsNullOrEmpty(path.Image) || !File.Exists(path.Image))
+                        if (string.IsNullOrEmpty(wallpaper.Image) || !File.Exists(wallpaper.Image))
                         {
                             // Re-runs the Image setter after 4.5 s; if Image is still blank, once
                             // more 2.5 s later, 7 s after the click.
                             TaskManager.Delay(() =>
                             {
-                                if (string.IsNullOrWhiteSpace(path.Image))
+                                if (string.IsNullOrWhiteSpace(wallpaper.Image))
                                 {
                                     TaskManager.Delay(() => 
                                     {
                                         //重新设置图片
-                                        path.Image = path.Image;
+                                        wallpaper.Image = wallpaper.Image;
                                     }, 2500);
                                 }
                                 //重新设置图片
-                                path.Image = path.Image;
+                                wallpaper.Image = wallpaper.Image;
                             }, 4500);
                         }
 

@@ -255,29 +255,28 @@ namespace Wallpaper.Maker.ViewModel
                         using var shellfile = ShellObject.FromParsingName(filepath);
 
                         // FrameRate is divided by 1000, for example 29970 -> 29.97.
-                        var FrameRate = shellfile.Properties.GetProperty<uint?>("System.Video.FrameRate");//帧率
+                        var frameRate = shellfile.Properties.GetProperty<uint?>("System.Video.FrameRate");//帧率
                         // Reading .Value on a missing frame size, rate or bitrate throws. The
                         // catch then returns null, so such files are left out.
-                        var FrameHeight = Convert.ToInt32(shellfile.Properties.GetProperty<uint?>("System.Video.FrameHeight").Value);//帧高
-                        var FrameWidth = Convert.ToInt32(shellfile.Properties.GetProperty<uint?>("System.Video.FrameWidth").Value);//帧宽
+                        var frameHeight = Convert.ToInt32(shellfile.Properties.GetProperty<uint?>("System.Video.FrameHeight").Value);//帧高
+                        var frameWidth = Convert.ToInt32(shellfile.Properties.GetProperty<uint?>("System.Video.FrameWidth").Value);//帧宽
                         // Bitrate uses integer division by 1000, for example 4500000 -> "4500".
-                        var TotalBitrate = shellfile.Properties.GetProperty<uint?>("System.Video.TotalBitrate");//比特率                        
+                        var totalBitrate = shellfile.Properties.GetProperty<uint?>("System.Video.TotalBitrate");//比特率                        
                         // Duration is in 100 ns units, so dividing by 10,000,000 gives whole
                         // seconds, for example 1234567890 -> 123. A missing value converts to 0.
-                        var Duration = Convert.ToInt64(shellfile.Properties.GetProperty("System.Media.Duration").ValueAsObject) / 10000000;
+                        var duration = Convert.ToInt64(shellfile.Properties.GetProperty("System.Media.Duration").ValueAsObject) / 10000000;
 
-                        var wa = new Wallpapers()
+                        return new Wallpapers()
                         {
                             FileName = file.Name,
                             Size = file.Length,
                             Url = file.FullName,
-                            FrameRate = Convert.ToDouble(FrameRate.Value / 1000.0),
-                            FrameHeight = FrameHeight,
-                            FrameWidth = FrameWidth,
-                            Duration = Convert.ToInt32(Duration),
-                            TotalBitrate = $"{TotalBitrate.Value / 1000}"
+                            FrameRate = Convert.ToDouble(frameRate.Value / 1000.0),
+                            FrameHeight = frameHeight,
+                            FrameWidth = frameWidth,
+                            Duration = Convert.ToInt32(duration),
+                            TotalBitrate = $"{totalBitrate.Value / 1000}"
                         };
-                        return wa;
                     }
                 }
                 catch (Exception)

@@ -12,8 +12,8 @@ namespace Wallpaper.Maker.ViewModel
             get => new DelegateCommand((obj) =>
             {
                 // A non-string argument saves null. The new language applies only after a restart.
-                string dmLan = obj as string;
-                SaveAPI.Save(SaveType.Language, dmLan);
+                string language = obj as string;
+                SaveAPI.Save(SaveType.Language, language);
                 System.Windows.Forms.MessageBox.Show("重启软件生效");
 
             });
