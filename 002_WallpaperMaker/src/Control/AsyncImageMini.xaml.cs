@@ -45,8 +45,8 @@ namespace Wallpaper.Maker.Control
             var asyncImage = d as AsyncImageMini;
             if (asyncImage != null && !string.IsNullOrWhiteSpace(asyncImage.Url))
             {
-                // Image is set to the string DownLoadAPI.DownImage hands to this callback. The Image element
-                // in the XAML uses that string as its source.
+                // Image is set to the string DownLoadAPI.DownImage hands to this callback. The Image
+                // element in the XAML uses that string as its source.
                 Commom.DownLoadAPI.DownImage(asyncImage.Url, (url) => {
                     asyncImage.Image = url;
                 });

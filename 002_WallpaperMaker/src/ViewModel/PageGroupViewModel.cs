@@ -76,7 +76,8 @@ namespace Wallpaper.Maker.ViewModel
         {
             Execute.OnUIThread(() => { DataList.Clear(); });
             // Entries whose file WallpaperAPI.GetWallpaper cannot turn into a wallpaper are left out
-            // of the view. Each load replaces the list in one go, so two loads at once leave no duplicates.
+            // of the view. Each load replaces the list in one go, so two loads at once leave no
+            // duplicates.
             DBHelper.LoadWallpaperList(wallpaperGroup).ContinueWith((task) => 
             {
                 var list = new List<Wallpapers>();
